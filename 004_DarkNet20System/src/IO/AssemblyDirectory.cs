@@ -1,0 +1,40 @@
+using System.Reflection;
+using System;
+using System.IO;
+
+namespace DarkNet20.System.IO
+{
+    public class FailedAcquiringAssemblyDirectory : Exception
+    {
+        public FailedAcquiringAssemblyDirectory(Assembly assembly, Exception innerException)
+            : base($"Failed to get directory of assembly {assembly}", innerException) { }
+    }
+
+    public class AssemblyDirectory
+    {
+        public static string Get() => Get(Assembly.GetExecutingAssembly());
+        public static string Get(Assembly assembly)
+        {
+            try
+            {
+                if(assembly != null)
+                {
+                    // CodeBase is a file URI, so it is parsed and unescaped; spaces arrive as %20
+                    // and would otherwise stay encoded.
+                    var codeBase = assembly.CodeBase;
+                    var uri = new UriBuilder(codeBase);
+                    var path = Uri.UnescapeDataString(uri.Path);
+                    return Path.GetDirectoryName(path);
+                }
+                // A null assembly yields an empty string rather than an exception.
+                return string.Empty;
+            }
+            catch(Exception exception)
+            {
+                // Any failure, including a malformed CodeBase, is rethrown wrapped with the
+                // assembly for context.
+                throw new FailedAcquiringAssemblyDirectory(assembly, exception);
+            }
+        }
+    }
+}
