@@ -121,7 +121,7 @@ namespace DarkPatcher.Data
                 CurrentCompressedInfoDownload = new DataBoolProperty(localData.CurrentDownloadDirectory, name + ".compressedinfo");
                 PatchFileDownload = new DataPath(localData.PatchDownloadDirectory, name + ".patch");
                 PatchedFile = new DataPath(localData.TemporaryPatchedFilesDirectory, name + ".patched");
-                PatchDiffInfoDownload = new DataPath(localData.PatchDownloadDirectory, name + ".patch" + FileExtensions.DiffInfo);
+                PatchDiffInfoDownload = new DataPath(localData.PatchDownloadDirectory, name + ".patch" + DarkDiff.FileExtensions.DiffInfo);
                 PatchVersionDownload = new DataStringProperty(localData.PatchDownloadDirectory, name + ".patch.version");
                 PatchVersionCheckDownload = new DataStringProperty(localData.PatchDownloadDirectory, name + ".patch.version.check");
             }

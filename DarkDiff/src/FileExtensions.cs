@@ -1,0 +1,7 @@
+namespace DarkDiff
+{
+    public static class FileExtensions
+    {
+        public const string DiffInfo = ".diffinfo";
+    }
+}
