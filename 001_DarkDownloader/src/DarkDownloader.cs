@@ -224,9 +224,9 @@ namespace DarkDownloader
       }
 
       // Resets the speed baseline so the first speed figure is measured from the start of this
-      // download.
+      // download, whose byte counts begin at the resumed length.
       _lastUpdate = DateTime.Now;
-      _lastBytes = 0;
+      _lastBytes = resumeFileSize;
 		}
 
 		public void OnDownloading (long currentByteAmount, long webByteAmount, bool silent)
@@ -474,6 +474,7 @@ namespace DarkDownloader
             // A local file larger than the remote one cannot be a prefix of it, so it is deleted.
             if (data.InitFileSize > data.WebFileSize) {
               File.Delete (destinationPath);
+              data.InitFileSize = 0;
             } else if (data.InitFileSize < data.WebFileSize) {
               // The first response is closed before a second request carrying the Range header is
               // sent.
