@@ -23,6 +23,25 @@ public partial class Flag : MonoBehaviour
     public GameObject trailFX;
 
 
+    public virtual void Awake()
+    {
+        tf = transform;
+        g = (Game)FindObjectOfType(typeof(Game));
+        startTrans = dupTrans(tf);
+        cloth = GetComponent(typeof(InteractiveCloth)) as InteractiveCloth;
+        if (cloth) tearFactor = cloth.tearFactor;
+    }
+
+    /// <summary>
+    /// Lets the carrier go and puts the flag back at its base pose.
+    /// </summary>
+    public virtual void drop()
+    {
+        ownerCar = null;
+        tf.position = startTrans.position;
+        tf.rotation = startTrans.rotation;
+    }
+
     public virtual void updateStartPos()
     {
         startTrans.position = tf.position;

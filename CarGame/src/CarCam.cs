@@ -1,0 +1,7 @@
+using UnityEngine;
+
+[System.Serializable]
+public class CarCam : MonoBehaviour
+{
+    public static bool insideUnderwaterTunnel = false;
+}
