@@ -24,7 +24,7 @@ public class Float : MonoBehaviour
             float waterLevel = hit.point.y;
             // The force is proportional to height above the water, pushing down when above and up
             // when below.
-            float mag = (tf.position.y - waterLevel) * 10;
+            float mag = (waterLevel - tf.position.y) * 10;
 
             rb.AddForce(new Vector3(0, mag, 0));
             print(mag);
