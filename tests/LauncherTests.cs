@@ -160,7 +160,7 @@ namespace Tests
             DarkDownloaderSettings.CurrentSettings.MaximumBytesPerSecond = 100000;
             var worker = new Thread(() => result = launcher.Run());
             worker.Start();
-            while (launcher.Status.DownloaderStatus == null || launcher.Status.DownloaderStatus.FileName != "big.bin" || !launcher.Status.DownloaderStatus.IsDownloading)
+            for (int i = 0; i < 1000 && (launcher.Status.DownloaderStatus == null || launcher.Status.DownloaderStatus.FileName != "big.bin" || !launcher.Status.DownloaderStatus.IsDownloading); i++)
                 Thread.Sleep(10);
 
             launcher.Cancel();

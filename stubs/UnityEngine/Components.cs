@@ -37,10 +37,9 @@ namespace UnityEngine
     {
         /// <summary>The last clip played.</summary>
         public AudioClip clip;
-        public bool isPlaying;
 
-        public void PlayOneShot(AudioClip clip) { this.clip = clip; isPlaying = true; }
-        public void Stop() { isPlaying = false; }
+        public void PlayOneShot(AudioClip clip) { this.clip = clip; }
+        public void Stop() { }
     }
 
     public sealed class InteractiveCloth : Component

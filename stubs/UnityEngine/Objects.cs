@@ -102,8 +102,6 @@ namespace UnityEngine
             return Attach((Component)Activator.CreateInstance(type));
         }
 
-        public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
-
         public Component GetComponent(Type type) { return components.FirstOrDefault(type.IsInstanceOfType); }
         public T GetComponent<T>() where T : Component { return (T)GetComponent(typeof(T)); }
 
@@ -121,7 +119,6 @@ namespace UnityEngine
     {
         public GameObject gameObject { get; internal set; }
         public Transform transform { get { return gameObject.transform; } }
-        public string tag { get { return gameObject.tag; } set { gameObject.tag = value; } }
         public Rigidbody rigidbody { get { return gameObject.rigidbody; } }
         public Renderer renderer { get { return gameObject.renderer; } }
         public Collider collider { get { return gameObject.collider; } }
