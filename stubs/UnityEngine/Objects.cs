@@ -36,7 +36,7 @@ namespace UnityEngine
             copy.transform.rotation = rotation;
             copy.transform.localScale = source.transform.localScale;
             foreach (Component component in source.components.Where(x => !(x is Transform)))
-                copy.Attach(component.Copy(copy));
+                copy.Attach((Component)component.MemberwiseClone());
             return original is Component ? copy.GetComponent(original.GetType()) : copy;
         }
 
@@ -126,8 +126,6 @@ namespace UnityEngine
         public Light light { get { return gameObject.light; } }
 
         public Component GetComponent(Type type) { return gameObject.GetComponent(type); }
-        public T GetComponent<T>() where T : Component { return gameObject.GetComponent<T>(); }
-
         public Component[] GetComponentsInChildren(Type type)
         {
             var found = gameObject.components.Where(type.IsInstanceOfType).ToList();
@@ -142,14 +140,6 @@ namespace UnityEngine
             if (gameObject.active)
                 foreach (Component component in gameObject.components.ToArray())
                     Host.Call(component, methodName, value);
-        }
-
-        internal Component Copy(GameObject owner)
-        {
-            Component copy = (Component)MemberwiseClone();
-            copy.gameObject = owner;
-            copy.destroyed = false;
-            return copy;
         }
     }
 
