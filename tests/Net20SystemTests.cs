@@ -40,7 +40,7 @@ namespace Tests
         }
 
         [Fact]
-        public void SetAllPermissionsSetsEveryBitAndThrowsForAMissingFile()
+        public void SetAllPermissionsGivesMode777AndThrowsForAMissingFile()
         {
             using (var folder = new TempFolder())
             {
@@ -49,7 +49,7 @@ namespace Tests
 
                 DarkNet20.System.IO.File.SetAllPermissions(path);
 
-                Assert.Equal((UnixFileMode)0x1FF, File.GetUnixFileMode(path) & (UnixFileMode)0x1FF);
+                Assert.Equal((UnixFileMode)0x1FF, File.GetUnixFileMode(path));
                 Assert.ThrowsAny<Exception>(() => DarkNet20.System.IO.File.SetAllPermissions(folder.File("missing")));
             }
         }

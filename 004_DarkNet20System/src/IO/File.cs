@@ -25,8 +25,8 @@ namespace DarkNet20.System.IO
             {
                 try
                 {
-                    // ALLPERMS grants read, write and execute to everyone, matching mode 777.
-                    Mono.Unix.Native.Syscall.chmod(filePath.FullName, Mono.Unix.Native.FilePermissions.ALLPERMS);
+                    // ACCESSPERMS grants read, write and execute to everyone, matching mode 777.
+                    Mono.Unix.Native.Syscall.chmod(filePath.FullName, Mono.Unix.Native.FilePermissions.ACCESSPERMS);
                 }
                 catch
                 {
