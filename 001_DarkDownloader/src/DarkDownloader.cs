@@ -398,9 +398,8 @@ namespace DarkDownloader
 					throw new InvalidSettingsException ("Timeout", e);
 				}
 
-				request.Credentials = CredentialCache.DefaultCredentials;
-
 				if (request is HttpWebRequest) {
+					request.Credentials = CredentialCache.DefaultCredentials;
 					(request as HttpWebRequest).KeepAlive = DarkDownloaderSettings.CurrentSettings.KeepAlive;
 					(request as HttpWebRequest).ServicePoint.UseNagleAlgorithm = DarkDownloaderSettings.CurrentSettings.UseNagleAlgorithm;
 					(request as HttpWebRequest).ServicePoint.Expect100Continue = DarkDownloaderSettings.CurrentSettings.Expect100Continue;
