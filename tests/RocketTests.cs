@@ -52,6 +52,8 @@ namespace Tests
         {
             Fire(_player, new Vector3(0, 0, 29));
             Assert.Equal(100 - 9, _enemy.health, 3);
+            Fire(_player, new Vector3(0, 0, 24), true);
+            Assert.Equal(100 - 9, _enemy.health, 3);
 
             Fire(_enemy, new Vector3(0, 0, 1));
             Assert.Equal(100 - 0.9f, _player.health, 3);

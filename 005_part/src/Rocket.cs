@@ -319,8 +319,10 @@ public class Rocket : MonoBehaviour
                     else
                     {
                         // Single-player damage grows as the target is closer than
-                        // explodeDistThresh and shrinks past it; the player takes a tenth of it.
+                        // explodeDistThresh and shrinks past it; a positive value would heal, so
+                        // it is cleared. The player takes a tenth of it.
                         dmg = -5 - (explodeDistThresh - dist) * dmgCoef;
+                        if (dmg > 0) dmg = 0;
                         if (targetEnemy.isPlayer)
                             targetEnemy.addHealth(dmg * 0.1f);
                         else
