@@ -110,12 +110,14 @@ namespace Tests
         [Fact]
         public void PlayingAsGuestSignsInWithTheCallersIP()
         {
+            PlayerPrefs.SetString("CountryCode", "FR");
             Host.Press("Play as Guest");
 
-            Until(() => phpLogin.logged);
+            Until(() => phpLogin.logged && Game.curRank != 0 && _server.Accounts.TryGetValue("127.0.0.1", out var guest) && guest.CountryCode != null);
 
             Assert.Equal("127.0.0.1", Game.login);
-            Assert.True(_server.Accounts.ContainsKey("127.0.0.1"));
+            Assert.Equal(3, Game.curRank);
+            Assert.Equal("FR", _server.Accounts["127.0.0.1"].CountryCode);
         }
 
         [Fact]

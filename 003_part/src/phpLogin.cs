@@ -337,7 +337,6 @@ public class phpLogin : MonoBehaviour
 						formPassword = loggedWithIP;
 						
 						Game.login = loggedWithIP;
-						logged = true;		
 						isGuest = false;
 						
 						www.Dispose();
