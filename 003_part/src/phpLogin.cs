@@ -46,7 +46,7 @@ public class phpLogin : MonoBehaviour
     	
 	private int minPasswordLength = 5;
 	
-	public static string phpPath = "http://studio.example/games/" + Game.title + "/phpWP/";
+	public static string phpPath = "https://studio.example/games/" + Game.title + "/phpWP/";
 
 	public static string phpChatPath = "http://studio.example/games/" + Game.title + "/phpWP/";	
 	
@@ -371,6 +371,7 @@ public class phpLogin : MonoBehaviour
 				
 				StartCoroutine(savePlayerCountryCode());
 				
+				www.Dispose();
 				yield break; // ABORT!
 			}
 			else
@@ -781,6 +782,7 @@ public static int getTotalBucksSpent()
 		{		
 			print("countryCode DB ERROR:" + www.error + ":" + www.text);					
 		}
+		www.Dispose();
 			
 }
 	
