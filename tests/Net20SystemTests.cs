@@ -75,6 +75,16 @@ namespace Tests
 
             Assert.Equal(Path.GetDirectoryName(assembly.Location), DarkNet20.System.IO.AssemblyDirectory.Get(assembly));
             Assert.Equal(string.Empty, DarkNet20.System.IO.AssemblyDirectory.Get(null));
+
+            using (var folder = new TempFolder())
+            {
+                string copy = folder.File("a#b %41/copy.dll", "");
+                File.Copy(assembly.Location, copy, true);
+                var context = new System.Runtime.Loader.AssemblyLoadContext(null, true);
+
+                Assert.Equal(Path.GetDirectoryName(copy), DarkNet20.System.IO.AssemblyDirectory.Get(context.LoadFromAssemblyPath(copy)));
+                context.Unload();
+            }
         }
 
         [Fact]

@@ -19,11 +19,9 @@ namespace DarkNet20.System.IO
             {
                 if(assembly != null)
                 {
-                    // CodeBase is a file URI, so it is parsed and unescaped; spaces arrive as %20
-                    // and would otherwise stay encoded.
-                    var codeBase = assembly.CodeBase;
-                    var uri = new UriBuilder(codeBase);
-                    var path = Uri.UnescapeDataString(uri.Path);
+                    // Location is the file's own path, so no URI parsing cuts it at a '#' or
+                    // unescapes a '%' that belongs to a folder name.
+                    var path = assembly.Location;
                     return Path.GetDirectoryName(path);
                 }
                 // A null assembly yields an empty string rather than an exception.

@@ -26,22 +26,25 @@ namespace DarkNet20.System.IO
                 try
                 {
                     // ACCESSPERMS grants read, write and execute to everyone, matching mode 777.
-                    Mono.Unix.Native.Syscall.chmod(filePath.FullName, Mono.Unix.Native.FilePermissions.ACCESSPERMS);
+                    Mono.Unix.UnixMarshal.ThrowExceptionForLastErrorIf(Mono.Unix.Native.Syscall.chmod(filePath.FullName, Mono.Unix.Native.FilePermissions.ACCESSPERMS));
                 }
                 catch
                 {
-                    // If the Mono.Posix call throws, the chmod command is run instead; a nonzero
-                    // return from chmod is not treated as failure.
+                    // If the Mono.Posix call throws or fails, the chmod command is run instead; a
+                    // nonzero exit from it is a failure too.
                     try
                     {
                         var process = new global::System.Diagnostics.Process();
                         process.EnableRaisingEvents = false;
                         process.StartInfo.FileName = "chmod";
-                        // Single quotes inside the path are escaped so the whole path stays one
-                        // argument.
-                        process.StartInfo.Arguments = $"777 '{filePath.FullName.Replace("'", "'\\''")}'";
+                        // The path is passed as an argument of its own, so no quoting is needed
+                        // whatever it holds.
+                        process.StartInfo.ArgumentList.Add("777");
+                        process.StartInfo.ArgumentList.Add(filePath.FullName);
                         process.Start();
                         process.WaitForExit();
+                        if(process.ExitCode != 0)
+                            throw new IOException($"chmod exited with {process.ExitCode}");
                     }
                     catch(Exception exception)
                     {
