@@ -173,6 +173,7 @@ public class Rocket : MonoBehaviour
             {
                 StartCoroutine(explode());
             }
+            prevDist = dist;
             return;
         }
         else if (!g.player)
