@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using DarkDownloader;
 using Xunit;
@@ -74,6 +75,36 @@ namespace Tests
             Assert.Contains(statuses, s => s.StartsWith("Resuming download for big.bin."));
             Assert.Contains(speeds, s => s > 0);
             Assert.All(speeds, s => Assert.True(s < 50000 / 1024f * 1.5f, "speed " + s));
+        }
+
+        [Fact]
+        public void PartialFileOverTwoGiBIsResumedFromItsLength()
+        {
+            const long part = 1L << 31;
+            byte[] tail = Remote("tail.bin", 16);
+            using (var remote = File.Create(_remote.File("huge.bin")))
+            {
+                remote.SetLength(part);
+                remote.Seek(part, SeekOrigin.Begin);
+                remote.Write(tail);
+            }
+            using (var local = File.Create(_local.File("huge.bin")))
+                local.SetLength(part);
+
+            using (var server = new LoopbackServer(_remote.Path))
+            {
+                Assert.Null(_downloader.Download(server.Url + "huge.bin", _local.File("huge.bin")));
+                Assert.Contains("bytes=" + part + "-", server.Ranges);
+            }
+
+            using (var local = File.OpenRead(_local.File("huge.bin")))
+            {
+                var end = new byte[32];
+                local.Seek(part - 16, SeekOrigin.Begin);
+                Assert.Equal(32, local.Read(end, 0, 32));
+                Assert.Equal(new byte[16].Concat(tail), end);
+                Assert.Equal(part + 16, local.Length);
+            }
         }
 
         [Fact]

@@ -55,26 +55,31 @@ namespace Tests
                     return;
                 }
 
-                byte[] data = File.ReadAllBytes(path);
-                int from = 0;
-                string range = context.Request.Headers["Range"];
-                if (range != null)
+                using (var data = File.OpenRead(path))
                 {
-                    lock (Ranges) Ranges.Add(range);
-                    if (_honourRange)
+                    long from = 0;
+                    string range = context.Request.Headers["Range"];
+                    if (range != null)
                     {
-                        from = int.Parse(range.Substring("bytes=".Length).TrimEnd('-'));
-                        context.Response.StatusCode = 206;
-                        context.Response.AddHeader("Content-Range", "bytes " + from + "-" + (data.Length - 1) + "/" + data.Length);
+                        lock (Ranges) Ranges.Add(range);
+                        if (_honourRange)
+                        {
+                            from = long.Parse(range.Substring("bytes=".Length).TrimEnd('-'));
+                            context.Response.StatusCode = 206;
+                            context.Response.AddHeader("Content-Range", "bytes " + from + "-" + (data.Length - 1) + "/" + data.Length);
+                        }
                     }
+                    context.Response.ContentLength64 = data.Length - from;
+                    data.Seek(from, SeekOrigin.Begin);
+                    data.CopyTo(context.Response.OutputStream);
+                    context.Response.Close();
                 }
-                context.Response.ContentLength64 = data.Length - from;
-                context.Response.OutputStream.Write(data, from, data.Length - from);
-                context.Response.Close();
             }
             catch (Exception)
             {
-                // The downloader closes its size request before reading the body.
+                // The downloader closes its size request before reading the body; a range that
+                // cannot be served ends the connection.
+                context.Response.Abort();
             }
         }
 

@@ -129,7 +129,7 @@ namespace DarkDownloader
 			} catch (Exception exception) {
         DebugLogger.Instance.Exception (exception, true);
         
-				Status.OnEndDownload (true, false, false);
+				Status.OnEndDownload (true, false, silent);
 
 				return "Exception has occured";
 			}
@@ -480,7 +480,7 @@ namespace DarkDownloader
               data._response.Close ();
 
               request = GetRequest (webPath);
-              (request as HttpWebRequest).AddRange ((int)data.InitFileSize);
+              (request as HttpWebRequest).AddRange (data.InitFileSize);
               data._response = request.GetResponse ();
               
               // A server that ignores the range replies with the whole file instead of 206 Partial
@@ -497,6 +497,9 @@ namespace DarkDownloader
 				return data;
 			}
 			catch (Exception e) {
+				if (data._response != null) {
+					data._response.Close ();
+				}
 				throw new FailedCreateDownloadDataException (webPath, destinationPath, e);
 			}
 		}
