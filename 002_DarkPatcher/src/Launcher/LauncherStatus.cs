@@ -35,6 +35,7 @@ namespace DarkPatcher.Launcher
 
 			IsCanceled = false;
 			HasBeenCanceled = false;
+			HasFailed = false;
 			HasSucceed = false;
 			Modified = false;
 

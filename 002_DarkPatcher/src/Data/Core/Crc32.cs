@@ -25,23 +25,25 @@ namespace DarkPatcher.Data.Core
                     hash += b.ToString("x2").ToLower();
 
                 // The stream is closed here, so callers must not reuse it; on an exception it is
-                // left open.
+                // closed too.
                 fs.Close();
 
                 return hash;
             }
             catch (Exception e)
             {
+                if (fs != null)
+                    fs.Close();
                 throw new Crc32CalculationFailed(e);
             }
         }
 
         /// <summary>
-        /// Opens the file without an explicit share mode; Calculate closes it.
+        /// Opens the file only for reading, letting others read and write it; Calculate closes it.
         /// </summary>
         public static string Calculate(string fname)
         {
-            return Calculate(File.Open(fname, FileMode.Open));
+            return Calculate(File.Open(fname, FileMode.Open, FileAccess.Read, FileShare.ReadWrite));
         }
 
         /// <summary>
