@@ -55,25 +55,23 @@ namespace Tests
                     return;
                 }
 
-                using (var data = File.OpenRead(path))
+                using FileStream data = File.OpenRead(path);
+                long from = 0;
+                string range = context.Request.Headers["Range"];
+                if (range != null)
                 {
-                    long from = 0;
-                    string range = context.Request.Headers["Range"];
-                    if (range != null)
+                    lock (Ranges) Ranges.Add(range);
+                    if (_honourRange)
                     {
-                        lock (Ranges) Ranges.Add(range);
-                        if (_honourRange)
-                        {
-                            from = long.Parse(range.Substring("bytes=".Length).TrimEnd('-'));
-                            context.Response.StatusCode = 206;
-                            context.Response.AddHeader("Content-Range", "bytes " + from + "-" + (data.Length - 1) + "/" + data.Length);
-                        }
+                        from = long.Parse(range.Substring("bytes=".Length).TrimEnd('-'));
+                        context.Response.StatusCode = 206;
+                        context.Response.AddHeader("Content-Range", "bytes " + from + "-" + (data.Length - 1) + "/" + data.Length);
                     }
-                    context.Response.ContentLength64 = data.Length - from;
-                    data.Seek(from, SeekOrigin.Begin);
-                    data.CopyTo(context.Response.OutputStream);
-                    context.Response.Close();
                 }
+                context.Response.ContentLength64 = data.Length - from;
+                data.Seek(from, SeekOrigin.Begin);
+                data.CopyTo(context.Response.OutputStream);
+                context.Response.Close();
             }
             catch (Exception)
             {
