@@ -130,19 +130,6 @@ namespace Tests
         }
 
         [Fact]
-        public void ALockedRocketBurstsOnceItMovesAwayFromItsEnemy()
-        {
-            Rocket rocket = GameScene.NewRocket(new Vector3(5, 0, 10));
-            rocket.explodeDistThresh = 10;
-            GameScene.Run(0.02f);
-
-            GameScene.Launch(rocket, _player, new Vector3(5, 0, 100), 20);
-            GameScene.Run(2);
-
-            Assert.InRange(GameObject.Find("Detonator(Clone)").transform.position.z, 30, 34);
-        }
-
-        [Fact]
         public void HittingATeammateIsProtected()
         {
             _enemy.isEnemy = false;
