@@ -62,11 +62,10 @@ namespace DarkDownloader
 				using (DarkDownloaderData data = _downloaderData) {
           // With a bandwidth cap the buffer is one second's worth of bytes, so each read plus the
           // wait below keeps to the cap; otherwise the receive buffer size is used.
-          Byte[] data1K = new Byte[DarkDownloaderSettings.CurrentSettings.MaximumBytesPerSecond > 0 ? DarkDownloaderSettings.CurrentSettings.MaximumBytesPerSecond : DarkDownloaderSettings.CurrentSettings.ReceiveBufferSize];
+          Byte[] buffer = new Byte[DarkDownloaderSettings.CurrentSettings.MaximumBytesPerSecond > 0 ? DarkDownloaderSettings.CurrentSettings.MaximumBytesPerSecond : DarkDownloaderSettings.CurrentSettings.ReceiveBufferSize];
 
-					// Counts bytes, not megabytes, and starts at the resumed length so progress
-					// covers the part already on disk.
-					long OffsetInMB = _downloaderData.InitFileSize;
+					// Starts at the resumed length so progress covers the part already on disk.
+					long downloadedBytes = _downloaderData.InitFileSize;
 					// Append continues a resumed file from its end; CreateNew is used otherwise
 					// and throws if the file appears in between.
 					using (Stream destinationStream = new FileStream (destinationPath, (File.Exists (destinationPath)) ? FileMode.Append : FileMode.CreateNew, FileAccess.Write, FileShare.ReadWrite)) {
@@ -80,28 +79,28 @@ namespace DarkDownloader
                 
                 // Settings are static and may change during a download, so the buffer is resized
                 // to a new cap on the next pass.
-                if (DarkDownloaderSettings.CurrentSettings.MaximumBytesPerSecond > 0 && data1K.Length != DarkDownloaderSettings.CurrentSettings.MaximumBytesPerSecond) {
-                  Array.Resize<Byte> (ref data1K, DarkDownloaderSettings.CurrentSettings.MaximumBytesPerSecond);
+                if (DarkDownloaderSettings.CurrentSettings.MaximumBytesPerSecond > 0 && buffer.Length != DarkDownloaderSettings.CurrentSettings.MaximumBytesPerSecond) {
+                  Array.Resize<Byte> (ref buffer, DarkDownloaderSettings.CurrentSettings.MaximumBytesPerSecond);
                 }
 
-                int length = _downloaderData.DownloadStream.Read (data1K, 0, data1K.Length);
+                int length = _downloaderData.DownloadStream.Read (buffer, 0, buffer.Length);
                 if (length <= 0) {
                   break;
                 }
-                OffsetInMB += length;
-                destinationStream.Write (data1K, 0, length);
+                downloadedBytes += length;
+                destinationStream.Write (buffer, 0, length);
                 
                 if (DarkDownloaderSettings.CurrentSettings.MaximumBytesPerSecond > 0) {
-                  int moreThanMax = DarkDownloaderSettings.CurrentSettings.MaximumBytesPerSecond;
+                  int maximumBytesPerSecond = DarkDownloaderSettings.CurrentSettings.MaximumBytesPerSecond;
                   // Spins until this block's rate falls to the cap. With a cap of 5000 and a
                   // 5000-byte read, it waits until one second has passed since the block started.
-                  while (length / ((DateTime.Now - currentTime).TotalMilliseconds / 1000) > moreThanMax) {
+                  while (length / ((DateTime.Now - currentTime).TotalMilliseconds / 1000) > maximumBytesPerSecond) {
                     System.Threading.Thread.Sleep (0);
                   }
                 }
 
                 if (_downloaderData.IsProgressKnown) {
-                  Status.OnDownloading (OffsetInMB, _downloaderData.WebFileSize, silent);
+                  Status.OnDownloading (downloadedBytes, _downloaderData.WebFileSize, silent);
                 }
               }
 
@@ -243,7 +242,7 @@ namespace DarkDownloader
 			long BytesPerSpan = currentByteAmount - _lastBytes;
 			// Speed in KB/s over the span since the last update; 2,048,000 bytes over 2 seconds
 			// gives 1000.
-			DownloadSpeed = (float)BytesPerSpan / 1024 / (float)((float)currentSpan.TotalMilliseconds / 1000);
+			DownloadSpeed = (float)BytesPerSpan / 1024 / ((float)currentSpan.TotalMilliseconds / 1000);
 
 			DownloadedSize = (float)currentByteAmount / 1024 / 1024;
 			TotalSize = (float)webByteAmount / 1024 / 1024;
