@@ -93,7 +93,7 @@ namespace DarkPatcher.Launcher
 		{
 			DarkLocalization.DarkLocalization.Instance.LoadData(new[] { "[DARKLAUNCHER-BEGINPROCESSINGFILE-STATUS]", "Processing {2} - {0} out of {1}." });
 			Status = DarkLocalization.DarkLocalization.Instance["DARKLAUNCHER-BEGINPROCESSINGFILE-STATUS", fileNumber+1, filesAmount , fileName];
-			Progress = (float)fileNumber / (float)filesAmount;
+			Progress = (float)fileNumber / filesAmount;
 		}
 	}
 }
