@@ -68,20 +68,20 @@ public class Rocket : MonoBehaviour
         type = car.gun.type;
 
         teamEnemies = (Car[]) g.getTeamEnemies().ToBuiltin(typeof(Car));
-        if (car.isPlayer) rb.rigidbody.collisionDetectionMode = CollisionDetectionMode.Continuous;
+        if (car.isPlayer) rb.collisionDetectionMode = CollisionDetectionMode.Continuous;
         if (Game.multiplayerMode == "arena") // team color
         {
             if (car.teamName == "blue")
             {
                 smoketrailHot = smoketrailHot_blue;
-                (gameObject.GetComponent(typeof(Light)) as Light).light.color = Color.blue;
+                light.color = Color.blue;
                 smoketrailHot.renderer.sharedMaterial.color = Color.blue;
                 detonator = detonator_blue;
             }
             else
             {
                 smoketrailHot = smoketrailHot_red;
-                (gameObject.GetComponent(typeof(Light)) as Light).light.color = Color.red;
+                light.color = Color.red;
                 smoketrailHot.renderer.sharedMaterial.color = Color.red;
                 detonator = detonator_red;
             }
@@ -267,7 +267,7 @@ public class Rocket : MonoBehaviour
         else if (g.player != null)
             teamEnemies = new Car[] { g.player };
 
-        float dist = new float();
+        float dist = 0;
         // Damage reaches past the homing trigger distance by additionalDamageArea, so with
         // defaults any target within 22 units is checked.
         float dmgArea = explodeDistThresh + additionalDamageArea;
@@ -345,10 +345,10 @@ public class Rocket : MonoBehaviour
         // light flick
         while (!alive)
         {
-            (GetComponent(typeof(Light)) as Light).light.intensity *= 0.96f;
-            if ((GetComponent(typeof(Light)) as Light).light.intensity < 0.2f)
+            light.intensity *= 0.96f;
+            if (light.intensity < 0.2f)
             {
-                ((GetComponent(typeof(Light)) as Light).light.enabled) = false;
+                light.enabled = false;
                 break;
             }
             yield return new WaitForSeconds(0.01f);

@@ -160,7 +160,7 @@ public class phpLogin : MonoBehaviour
 
 			GUILayout.BeginHorizontal();
 			GUILayout.Label("Password:", GUILayout.Width(width/2));	
-			formPassword = GUILayout.PasswordField(formPassword, "*"[0], 24);								
+			formPassword = GUILayout.PasswordField(formPassword, '*', 24);								
 			formPassword = Regex.Replace(formPassword, "[^a-zA-Z0-9 ]", string.Empty);
 			
 			GUILayout.EndHorizontal();
@@ -464,7 +464,7 @@ bool readSavedPlayerData(string  webdata)
 		Game.curPlayerLevel = curLevel;						
 		updateXPstats_prevXP = -1;
 
-		string[] values  = webdata.Split("~"[0]);
+		string[] values  = webdata.Split('~');
 		
 		if(values.Length>1) 
 		{
@@ -523,7 +523,7 @@ bool readSavedPlayerData(string  webdata)
 		else
 		{
 			print("No Values found for:" + loggedWithIP);					
-			print("webdata=" + webdata.ToString());							
+			print("webdata=" + webdata);							
 			print("values.Length=" + values.Length);							
 			return false;
 		}
@@ -599,9 +599,7 @@ public IEnumerator UpdateRank()
 		}
 		else	
 		{	
-			string webdata = www.text;			
-			
-			rank = int.Parse(webdata);
+			rank = int.Parse(www.text);
 	
 			www.Dispose();
 
@@ -640,7 +638,7 @@ public static void updateXPstats()
 		
 		updateXPstats_prevXP = xp;
 		
-		totalMotorBucks = 100 + ( (int) Mathf.FloorToInt(curLevel*(curLevel+1)/2.0f) * Game.bucksPerLevel );
+		totalMotorBucks = 100 + ( Mathf.FloorToInt(curLevel*(curLevel+1)/2.0f) * Game.bucksPerLevel );
 		
 		curMotorBucks = 0;
 
@@ -673,10 +671,10 @@ public static int getTotalBucksSpent()
 	
 	int totalBucksSpent=0;
 	
-	for(int abut=1; abut<=Game.totalUpgrades; ++abut)
+	for(int upgradeNum=1; upgradeNum<=Game.totalUpgrades; ++upgradeNum)
 	{			
-		string key = formLogin + "." + Game.chosenCarNum + "." + abut;						
-		int baseUpgrade = Game.getBaseCarUpgrade(Game.chosenCarNum, abut);		
+		string key = formLogin + "." + Game.chosenCarNum + "." + upgradeNum;						
+		int baseUpgrade = Game.getBaseCarUpgrade(Game.chosenCarNum, upgradeNum);		
 		int increase = PlayerPrefs.GetInt(key);
 		int x = baseUpgrade + increase;
 					
@@ -725,7 +723,7 @@ public static int getTotalBucksSpent()
 		
 		for(int x=1; x<=Game.totalUpgrades; ++x)			
 		{				
-			string upgradeX = upgradesTxt.Split("."[0])[x-1];	
+			string upgradeX = upgradesTxt.Split('.')[x-1];	
 			playerCarUpgrades[x-1] = int.Parse(upgradeX);
 
 		}
