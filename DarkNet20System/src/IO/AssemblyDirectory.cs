@@ -21,16 +21,14 @@ namespace DarkNet20.System.IO
                 {
                     // Location is the file's own path, so no URI parsing cuts it at a '#' or
                     // unescapes a '%' that belongs to a folder name.
-                    var path = assembly.Location;
-                    return Path.GetDirectoryName(path);
+                    return Path.GetDirectoryName(assembly.Location);
                 }
                 // A null assembly yields an empty string rather than an exception.
                 return string.Empty;
             }
             catch(Exception exception)
             {
-                // Any failure, including a malformed CodeBase, is rethrown wrapped with the
-                // assembly for context.
+                // Any failure is rethrown wrapped with the assembly for context.
                 throw new FailedAcquiringAssemblyDirectory(assembly, exception);
             }
         }

@@ -17,16 +17,16 @@ namespace DarkNet20.System.IO
         // This sets all permissions for the given path on Unix based systems.
         public static void SetAllPermissions(string path)
         {
-            var filePath = new FileInfo(path);
+            var fileInfo = new FileInfo(path);
             // Clearing Hidden happens on every platform, before any Unix handling.
-            filePath.Attributes &= ~FileAttributes.Hidden;
+            fileInfo.Attributes &= ~FileAttributes.Hidden;
 
             if(OS.Platform == PlatformID.Linux || OS.Platform == PlatformID.MacOSX)
             {
                 try
                 {
                     // ACCESSPERMS grants read, write and execute to everyone, matching mode 777.
-                    Mono.Unix.UnixMarshal.ThrowExceptionForLastErrorIf(Mono.Unix.Native.Syscall.chmod(filePath.FullName, Mono.Unix.Native.FilePermissions.ACCESSPERMS));
+                    Mono.Unix.UnixMarshal.ThrowExceptionForLastErrorIf(Mono.Unix.Native.Syscall.chmod(fileInfo.FullName, Mono.Unix.Native.FilePermissions.ACCESSPERMS));
                 }
                 catch
                 {
@@ -40,7 +40,7 @@ namespace DarkNet20.System.IO
                         // The path is passed as an argument of its own, so no quoting is needed
                         // whatever it holds.
                         process.StartInfo.ArgumentList.Add("777");
-                        process.StartInfo.ArgumentList.Add(filePath.FullName);
+                        process.StartInfo.ArgumentList.Add(fileInfo.FullName);
                         process.Start();
                         process.WaitForExit();
                         if(process.ExitCode != 0)
